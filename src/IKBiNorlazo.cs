@@ -45,6 +45,7 @@ namespace KBiNorlazoBD.ServiceReference
         object AS_DataRequest(string ProviderName, object[] Data);
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKBiNorlazoWCF/AS_GetProviderNames", ReplyAction="http://kactus/IKBiNorlazoWCF/AS_GetProviderNamesResponse")]
+        [System.ServiceModel.ServiceKnownType(typeof(object[]))]
         object AS_GetProviderNames();
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKBiNorlazoWCF/AS_GetParams", ReplyAction="http://kactus/IKBiNorlazoWCF/AS_GetParamsResponse")]
