@@ -58,6 +58,8 @@ namespace KBiNorlazoBD
             g_valueA = valueA;
             g_valueB = valueB;
 
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new KactusDiscovery.ServiceWrapper<KBiNorlazoBD.ServiceReference.IKBiNorlazoWCF>(valueA, valueB).Channel;
         }
 
@@ -552,7 +554,18 @@ namespace KBiNorlazoBD
                 }
                 else
                 {
-                    channel.Close();
+                    try
+                    {
+                        channel.Close();
+                    }
+                    catch (CommunicationException)
+                    {
+                        channel.Abort();
+                    }
+                    catch (TimeoutException)
+                    {
+                        channel.Abort();
+                    }
                 }
             }
         }
