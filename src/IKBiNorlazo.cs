@@ -8,7 +8,7 @@ namespace KBiNorlazoBD
     public interface IKBiNorlazo
 	{
 		#region "Funciones Propias"
-		void Set_Appserver(string valueA, string valueB);
+		void Set_Appserver(string servidor, string puerto);
         #endregion
         #region "Funciones NEXO"
         //Funciones de Login

@@ -24,8 +24,8 @@ namespace KBiNorlazoBD
         object g_data_in;
         object g_data_out;
         string g_Txterror;
-        string g_valueA;
-        string g_valueB;
+        string g_servidor;
+        string g_puerto;
 
         public KBiNorlazo()
         {
@@ -39,7 +39,7 @@ namespace KBiNorlazoBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
             // A return of 1 from ProgramLogin counts as a failed login here. A dropped or
             // timed-out login returns 0 instead, so that case does not throw at this point.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
@@ -53,14 +53,14 @@ namespace KBiNorlazoBD
         /// Both values are kept so InicializaServer can build the same channel again after a
         /// failure.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string servidor, string puerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = servidor;
+            g_puerto = puerto;
 
             if (com != null)
                 ((IClientChannel)com).Abort();
-            com = new KactusDiscovery.ServiceWrapper<KBiNorlazoBD.ServiceReference.IKBiNorlazoWCF>(valueA, valueB).Channel;
+            com = new KactusDiscovery.ServiceWrapper<KBiNorlazoBD.ServiceReference.IKBiNorlazoWCF>(servidor, puerto).Channel;
         }
 
         /// <summary>

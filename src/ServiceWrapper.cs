@@ -8,17 +8,17 @@ using System.Xml;
 namespace KactusDiscovery
 {
     /// <summary>
-    /// Builds the session channel of contract T to the application server at host valueA and
-    /// port valueB, on net.tcp with no security.
+    /// Builds the session channel of contract T to the application server on host servidor, port
+    /// puerto, over net.tcp with no security.
     /// </summary>
     public class ServiceWrapper<T>
     {
         public T Channel { get; private set; }
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string servidor, string puerto)
         {
             ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-                new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name));
+                new EndpointAddress("net.tcp://" + servidor + ":" + puerto + "/" + typeof(T).Name));
             KnownTypesBehavior.Apply(factory.Endpoint.Contract);
             Channel = factory.CreateChannel();
         }
