@@ -126,7 +126,7 @@ namespace KBiNorlazoBD
             object[] objParams;
             // A single value, including the empty string substituted for DBNull, is sent as a
             // one-element array. For example, 5 becomes { 5 } and DBNull becomes { "" }.
-            if ((Params is object[]) && (!(Params is System.DBNull)))
+            if (Params is object[])
                 objParams = (object[])Params;
             else
             {
@@ -314,9 +314,9 @@ namespace KBiNorlazoBD
                 g_data_in = p_data_in;
                 object[] inData = (object[])p_data_in;
                 object[] oData;
-                int obj = com.ProgramLogin(inData, out oData, out p_txtError);
+                int resultado = com.ProgramLogin(inData, out oData, out p_txtError);
                 p_data_out = oData;
-                return obj;
+                return resultado;
             }
             catch (FaultException e)
             {
@@ -357,9 +357,9 @@ namespace KBiNorlazoBD
             try
             {
                 object[] oData;
-                int obj = com.Generic(inData, out oData);
+                int resultado = com.Generic(inData, out oData);
                 pDataOUT = oData;
-                return obj;
+                return resultado;
             }
             catch (FaultException e)
             {
@@ -455,8 +455,7 @@ namespace KBiNorlazoBD
             try
             {
                 object[] inData = (object[])pDataIN;
-                int obj = com.GenerarRMT(inData);
-                return obj;
+                return com.GenerarRMT(inData);
             }
             catch (FaultException e)
             {
@@ -506,9 +505,9 @@ namespace KBiNorlazoBD
             {
                 object[] inData = (object[])pDataIN;
                 object[] oData;
-                int obj = com.EjecutarSQL(inData, out oData, out pStError);
+                int resultado = com.EjecutarSQL(inData, out oData, out pStError);
                 pDataOUT = oData;
-                return obj;
+                return resultado;
             }
             catch (FaultException e)
             {
@@ -519,18 +518,18 @@ namespace KBiNorlazoBD
                 InicializaServer();
                 object[] inData = (object[])pDataIN;
                 object[] oData;
-                int obj = com.EjecutarSQL(inData, out oData, out pStError);
+                int resultado = com.EjecutarSQL(inData, out oData, out pStError);
                 pDataOUT = oData;
-                return obj;
+                return resultado;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
                 object[] inData = (object[])pDataIN;
                 object[] oData;
-                int obj = com.EjecutarSQL(inData, out oData, out pStError);
+                int resultado = com.EjecutarSQL(inData, out oData, out pStError);
                 pDataOUT = oData;
-                return obj;
+                return resultado;
             }
             catch (Exception e)
             {
