@@ -90,7 +90,7 @@ namespace KBiNorlazoBD.ServiceReference
         void AsignaEmpresa(object[] pDataIN);
 
         /// <summary>
-        /// Ejecuat la instruccion SQL e intenta retornar resultados (via OUT setrs) de haberlos.
+        /// Ejecuta la instruccion SQL e intenta retornar resultados (via parametros OUT) de haberlos.
         /// </summary>
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKBiNorlazoWCF/EjecutarSQL", ReplyAction="http://kactus/IKBiNorlazoWCF/EjecutarSQLResponse")]
         [System.ServiceModel.ServiceKnownType(typeof(object[]))]

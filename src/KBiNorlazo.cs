@@ -168,8 +168,8 @@ namespace KBiNorlazoBD
         public object AS_DataRequest(string ProviderName, object Data)
         {
             object[] objDatos;
-            // Anything other than DBNull must already be an object array, or the cast throws and
-            // is caught by the general handler below.
+            // Anything other than DBNull must already be an object array, or the cast throws an
+            // InvalidCastException before the call.
             if (!(Data is System.DBNull))
                 objDatos = (object[])Data;
             else
